@@ -1,0 +1,25 @@
+using System.Drawing.Drawing2D;
+using System.Windows.Forms;
+
+using MilaLio.Controls;
+using MilaLio.Controls.DataManager;
+using MilaLio.Controls.DataGridMenu;
+
+using MilaLio.Stdlib;
+
+namespace OfficeWorker
+{
+    /// <summary>
+    /// Has only an empty constructor. CreateBarcode loads a class with this name from UseVB.dll,
+    /// not this one.
+    /// </summary>
+    class MainTabApp
+    {
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        public MainTabApp()
+        {
+        }
+    }
+}
