@@ -1,11 +1,8 @@
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
-using MilaLio.Controls;
-using MilaLio.Controls.DataManager;
-using MilaLio.Controls.DataGridMenu;
 
-using MilaLio.Stdlib;
+using SysKobo.Stdlib;
 
 namespace OfficeWorker
 {

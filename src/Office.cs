@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
-using MilaLio.Stdlib;
-using MilaLio.DBService;
-using MilaLio.Controls;
-using MilaLio.Controls.DataManager;
-using MilaLio.Controls.DataGridMenu;
-using MilaLio.Forms;
+using SysKobo.Stdlib;
+using SysKobo.Forms;
 using System.Drawing.Printing;
 using System.IO;
 using Microsoft.Office.Interop.Excel;
@@ -291,12 +287,12 @@ namespace OfficeWorker
                             // ページを取得して回転プロパティを取得
                             // Page, one-based 
                             PdfDictionary pag = reader.GetPageN(i);
-                            PdfNumber rotate = pag.GetAsNumber(PdfName.ROTATE);
+                            PdfNumber rotate = pag.GetAsNumber(PdfName.Rotate);
                             // 管理に入れて度数などを調整
                             PdfNumber n = new PdfNumber(rotate == null ? nRotation : (rotate.IntValue + nRotation) % 360); // rotation in degrees
 
                             // 回転プロパティを入れる
-                            pag.Put(PdfName.ROTATE, n);
+                            pag.Put(PdfName.Rotate, n);
                         }
                         catch (Exception err)
                         {

@@ -539,7 +539,7 @@ namespace OfficeWorker {
 					this.Close();
 				}
 			} catch (Exception ex) {
-				MessageBox.Show(   (strApp + "\r\n" + strData + "\r\n" + strFile + "\r\n" + ex.ToString())
+				MessageBox.Show(   (strInfoPathAppPath + "\r\n" + strData + "\r\n" + strFile + "\r\n" + ex.ToString())
 				               ,  SysKobo.Stdlib.Tool.ProductName );
 
 				this.Close();

@@ -1,11 +1,7 @@
 using System;
 
-using MilaLio.Stdlib;
-using MilaLio.DBService;
-using MilaLio.Controls;
-using MilaLio.Controls.DataManager;
-using MilaLio.Controls.DataGridMenu;
-using MilaLio.Forms;
+using SysKobo.Stdlib;
+using SysKobo.Forms;
 using System.Drawing.Printing;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Excel;
