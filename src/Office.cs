@@ -483,8 +483,8 @@ namespace OfficeWorker
             //シートの編集を制限する
             if (bProtect)
             {
-                // False is passed as Password and as Contents, matching the Protect parameter
-                // order.
+                // False is passed as DrawingObjects and Scenarios. Password and Contents are
+                // omitted, so the contents are protected with no password.
                 Object objPassword = false;
                 objSheet.Protect(Missing.Value, objPassword, Missing.Value, objPassword, Missing.Value, 
                                  Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, 
