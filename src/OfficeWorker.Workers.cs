@@ -41,10 +41,7 @@ namespace OfficeWorker {
 					timer2.Start();
 				}
 			} catch (Exception ex) {
-				MessageBox.Show(   (strInfoPathAppPath + "\r\n" + strData + "\r\n" + strFile + "\r\n" + ex.ToString())
-				               ,  SysKobo.Stdlib.Tool.ProductName );
-
-				this.Close();
+				WorkerFailed(ex);
 			}
 		}
 
@@ -74,11 +71,16 @@ namespace OfficeWorker {
 					timer2.Start();
 				}
 			} catch (Exception ex) {
-				MessageBox.Show(   (strInfoPathAppPath + "\r\n" + strData + "\r\n" + strFile + "\r\n" + ex.ToString())
-				               ,  SysKobo.Stdlib.Tool.ProductName );
-
-				this.Close();
+				WorkerFailed(ex);
 			}
+		}
+
+		// InfoPathWorker と同じメッセージを出して閉じる
+		private void WorkerFailed(Exception ex) {
+			MessageBox.Show(   (strInfoPathAppPath + "\r\n" + strData + "\r\n" + strFile + "\r\n" + ex.ToString())
+			               ,  SysKobo.Stdlib.Tool.ProductName );
+
+			this.Close();
 		}
 	}
 }
