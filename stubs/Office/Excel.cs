@@ -136,7 +136,6 @@ namespace Microsoft.Office.Interop.Excel {
 	public class Sheets {
 		readonly object[] sheets = { new Worksheet() };
 
-		public int Count { get { return sheets.Length; } }
 		public object this[object Index] { get { return sheets[(int)Index - 1]; } }
 	}
 
