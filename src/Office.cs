@@ -177,6 +177,8 @@ namespace OfficeWorker
             // Output pages are numbered from 1 as D4, so page 12 becomes "name_param_0012.pdf". A
             // name can exceed four digits but still sorts by text only up to 9999.
             bool check = true;
+            //出力フォルダがなければ作る
+            Directory.CreateDirectory(Tool.GetPersonalPath() + @"\OutPdf\");
 
             Form f = sender as Form;
             using (new CCursor(f))
@@ -260,6 +262,8 @@ namespace OfficeWorker
 
             Form f = sender as Form;
             string result = string.Empty;
+            //出力フォルダがなければ作る
+            Directory.CreateDirectory(Tool.GetPersonalPath() + @"\OutPdf\");
             using (new CCursor(f))
             {
                 foreach (string filePath in list)
@@ -278,8 +282,9 @@ namespace OfficeWorker
                     Console.WriteLine("Page size with rotation: {0}", reader.GetPageSizeWithRotation(1));
 
                     // One output per input file. result keeps only the last file's path, or is
-                    // empty after a failure.
-                    result = (Tool.GetPersonalPath() + @"\OutPdf\") + string.Format("{0}_{1}.pdf", fileNameWo, strFileParam);
+                    // empty after a failure, since later files are not saved.
+                    if (check)
+                        result = (Tool.GetPersonalPath() + @"\OutPdf\") + string.Format("{0}_{1}.pdf", fileNameWo, strFileParam);
                     for (int i = 1; i <= reader.NumberOfPages; i++)
                     {
                         try
@@ -314,9 +319,9 @@ namespace OfficeWorker
                             PdfStamper stamper = new PdfStamper(reader, s);
                             stamper.Close();
                         }
-                        // ファイルを閉じる
-                        reader.Close();
                     }
+                    // ファイルを閉じる
+                    reader.Close();
                 }
             }
             return result;
@@ -512,11 +517,15 @@ namespace OfficeWorker
             // ブックの解放
             if (objBook!= null)
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(objBook);
+            // シートの解放
+            if (objSheet != null)
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(objSheet);
             // ブックコレクションを閉じて解放
-            if (objApp.Workbooks != null)
+            Workbooks objBooks = objApp.Workbooks;
+            if (objBooks != null)
             {
-                objApp.Workbooks.Close();
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(objApp.Workbooks);
+                objBooks.Close();
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(objBooks);
             }
             // アプリケーションの解放
             if( objApp != null )

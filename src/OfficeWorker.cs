@@ -185,8 +185,7 @@ namespace OfficeWorker {
 		private enApp IsExtension(string fileName) {
 
 			var ret = enApp.non;
-			var info = new FileInfo(fileName);
-			string ext = info.Extension;
+			string ext = Path.GetExtension(fileName);
 
 			switch (ext.ToLower()) {
 				case ".xlsx": //"Excelファイルブック"
@@ -575,8 +574,13 @@ namespace OfficeWorker {
 					break;
 				case enApp.pp:
 					using(var procs = Process.Start (strFile)) {
-						// WaitForInputIdle throws if the process has no message loop, and it also
-						// requires Start to have returned a process.
+						// Start returns null when a running instance takes the file, and then there
+						// is no process to watch.
+						if(procs == null) {
+							this.Close();
+							break;
+						}
+						// WaitForInputIdle throws if the process has no message loop.
 						procs.WaitForInputIdle();
 
 						if(procs.HasExited == false) {
@@ -592,6 +596,10 @@ namespace OfficeWorker {
 					break;
 				default:
 					using(var procs = Process.Start (strFile)) {
+						if(procs == null) {
+							this.Close();
+							break;
+						}
 						procs.WaitForInputIdle();
 
 						// If the launched process has already exited, the extension is treated as
@@ -659,8 +667,9 @@ namespace OfficeWorker {
 					listBox1.Items.Add("bExit:" + bExit.ToString());
 					timer2.Stop();
 
-					// The close steps here repeat the ones in FormClosing. ExcelWorkerClose nulls
-					// myExcel, so running it a second time does nothing to Excel.
+					// The close steps here repeat the ones in FormClosing. ExcelWorkerClose and
+					// WordWorkerClose null their fields, so running them a second time does nothing to
+					// Excel or Word.
 					switch (strAPL) {
 						case enApp.word:
 							WordWorkerClose();
@@ -719,6 +728,10 @@ namespace OfficeWorker {
 					}
 				}
 
+				// Clearing the fields makes a second call, as timer2 and FormClosing both make,
+				// leave the closed Word alone.
+				myWordDoc = null;
+				myWord = null;
 				hOfficeWnd = IntPtr.Zero;
 
 				// The collect, wait, collect sequence lets finalizers release the COM wrappers and

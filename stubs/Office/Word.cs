@@ -35,7 +35,12 @@ namespace Microsoft.Office.Interop.Word {
 			set { window.Visible = value; }
 		}
 
+		bool bQuit = false;
+
 		public void Quit(object SaveChanges, object OriginalFormat, object RouteDocument) {
+			// 終了した Word は COM の呼び出しに応えない
+			if (bQuit) throw new System.Runtime.InteropServices.COMException("Word has quit.");
+			bQuit = true;
 			Documents.CloseAll();
 			window.Dispose();
 		}

@@ -104,6 +104,26 @@ namespace OfficeWorker.Tests {
 		}
 
 		[Fact]
+		public void PdfRotationAndSplit_CreateTheOutputFolder() {
+			// 初めての実行と同じく OutPdf がない状態にする
+			string aside = outDir + "." + param;
+			Directory.Move(outDir, aside);
+			try {
+				string pdf = MakePdf("f.pdf", 1);
+				Assert.True(File.Exists(control.PdfRotation(null, new List<string> { pdf }, param, 90)));
+				Directory.Delete(outDir, true);
+				// 失敗すると MessageBox が待つので、別のスレッドで時間を限る
+				bool bSplit = false;
+				var split = new System.Threading.Thread(() => bSplit = control.PdfSplit(null, new List<string> { pdf }, param)) { IsBackground = true };
+				split.Start();
+				Assert.True(split.Join(20000) && bSplit);
+			} finally {
+				if (Directory.Exists(outDir)) Directory.Delete(outDir, true);
+				Directory.Move(aside, outDir);
+			}
+		}
+
+		[Fact]
 		public void PdfTempFileDelete_DeletesEachFile() {
 			var list = new List<string> { MakePdf("t1.pdf", 1), MakePdf("t2.pdf", 1) };
 			control.PdfTempFileDelete(null, list);

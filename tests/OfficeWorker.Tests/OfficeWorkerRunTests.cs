@@ -10,7 +10,7 @@ namespace OfficeWorker.Tests {
 	/// 製品と同じように OfficeWorker.exe を起動し、製品のプロセスを終わらせる
 	/// </summary>
 	public class OfficeWorkerRunTests {
-		static void RunUntilProductEnds(string strProduct, string strTemplate, string strExpected) {
+		static string RunUntilProductEnds(string strProduct, string strTemplate, string strExpected) {
 			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
 			File.WriteAllText(Path.Combine(dir, strTemplate), "");
@@ -47,7 +47,11 @@ namespace OfficeWorker.Tests {
 					}
 				}
 			}
+			// 製品名のログ: 閉じる処理の失敗もここに残る
+			string logPath = Path.Combine(dir, strProduct + ".log");
+			string log = File.Exists(logPath) ? File.ReadAllText(logPath) : string.Empty;
 			Directory.Delete(dir, true);
+			return log;
 		}
 
 		[Fact]
@@ -57,7 +61,23 @@ namespace OfficeWorker.Tests {
 
 		[Fact]
 		public void WordTemplate_OpensAndEndsWithTheProduct() {
-			RunUntilProductEnds("OwWordProd", "report.docx", "Word_ApplicationEvents_DocumentOpen report.docx");
+			string log = RunUntilProductEnds("OwWordProd", "report.docx", "Word_ApplicationEvents_DocumentOpen report.docx");
+			// timer2 と FormClosing の二度目の WordWorkerClose は、終了した Word に触れない
+			Assert.DoesNotContain("WordWorkerClose", log);
+		}
+
+		[Fact]
+		public void EmptyTemplate_ReachesTheMissingTemplateMessage() {
+			var info = new ProcessStartInfo("mono", "OfficeWorker.exe OwEmptyProd \"\"") {
+				UseShellExecute = false,
+				WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+			};
+			using (Process worker = Process.Start(info)) {
+				// Load を終えると timer1 がテンプレートのない旨を示して待つ。Load で落ちると終わる
+				bool bEnded = worker.WaitForExit(6000);
+				if (!bEnded) worker.Kill();
+				Assert.False(bEnded, "OfficeWorker ended with an empty template path");
+			}
 		}
 
 		[Fact]
