@@ -50,7 +50,7 @@ namespace OfficeWorker {
 			non,excel,word,infopath,pp};
 
 		List<object> lProcess;
-		private enApp strAPL;
+		private enApp enTargetApp;
 
 		string[] strParam;
 		/// <summary>
@@ -106,19 +106,19 @@ namespace OfficeWorker {
 
 			strInfoPathAppPath = Tool.GetAppSettings("INFOPATH", "", false);
 
-			SysKobo.Stdlib.IniFileHandler profiner = new SysKobo.Stdlib.IniFileHandler();
-			strInfoPathAppPath = profiner.GetIniString (this.Name, "INFOPATH", strInfoPathAppPath);
+			SysKobo.Stdlib.IniFileHandler iniFile = new SysKobo.Stdlib.IniFileHandler();
+			strInfoPathAppPath = iniFile.GetIniString (this.Name, "INFOPATH", strInfoPathAppPath);
 
 			timer1.Stop();
 			timer2.Stop();
 
-			string[] key = Environment.GetCommandLineArgs();
-			foreach(string s in key) listBox1.Items.Add(s);
+			string[] args = Environment.GetCommandLineArgs();
+			foreach(string s in args) listBox1.Items.Add(s);
 
 			// With fewer than two arguments after the program path, Excel starts with no template
 			// and the window is shown fully opaque.
-			if(key.Length < 3) {
-				strAPL = enApp.excel;
+			if(args.Length < 3) {
+				enTargetApp = enApp.excel;
 				ExcelWorker();
 				this.ShowInTaskbar = true;
 				OfficeWorker_show(100);
@@ -128,11 +128,11 @@ namespace OfficeWorker {
 			
 			//メインアプリケーションの指定
 
-			Tool.ProductName = key[1];
+			Tool.ProductName = args[1];
 
 			//テンプレートファイル指定
 
-			strFile = key[2];
+			strFile = args[2];
 			// An empty template path skips the existence check here, but timer1_Tick later checks
 			// File.Exists again and closes the form.
 			if(strFile != string.Empty) {
@@ -147,22 +147,22 @@ namespace OfficeWorker {
 			}
 
 			//拡張子でアプリケーション判断
-			strAPL = IsExtension(strFile);
+			enTargetApp = IsExtension(strFile);
 
-			switch (strAPL) {
+			switch (enTargetApp) {
 				case enApp.excel:
 				case enApp.word:
 				case enApp.pp:
 					// Arguments for Excel, Word and presentations are one semicolon-separated
 					// string, so "a;b" becomes two entries for FindParam.
-					if(key.Length > 3) strParam = key[3].Split(';');
+					if(args.Length > 3) strParam = args[3].Split(';');
 					// Called with no argument, OfficeWorker_show sets opacity 0, which keeps the
 					// helper window invisible while it works.
 					OfficeWorker_show();
 					break;
 				case enApp.infopath:
 					// For InfoPath the fourth argument is a data file path and is not split.
-					if(key.Length > 3) strData = key[3];
+					if(args.Length > 3) strData = args[3];
 					break;
 			}
 
@@ -527,11 +527,11 @@ namespace OfficeWorker {
 					myInfoPath = (Microsoft.Office.Interop.InfoPath.Application)Activator.CreateInstance(
 					Marshal.GetTypeFromCLSID( new Guid("8075735F-5146-11D5-A672-00B0D022E945") ) );
 
-					object m_patho = strFile;
-					object m_dataFod = strData;
+					object objTemplate = strFile;
+					object objData = strData;
 
 					//テンプレートファイルからXml文書を作成する
-					myXDoc = ((Microsoft.Office.Interop.InfoPath.XDocuments2)myInfoPath.XDocuments).NewFromSolutionWithData(m_dataFod, m_patho, 1);
+					myXDoc = ((Microsoft.Office.Interop.InfoPath.XDocuments2)myInfoPath.XDocuments).NewFromSolutionWithData(objData, objTemplate, 1);
 
 					// The form closes right after the InfoPath document is created, so InfoPath
 					// runs on without this window.
@@ -565,7 +565,7 @@ namespace OfficeWorker {
 				return ;
 			}
 
-			switch (strAPL) {
+			switch (enTargetApp) {
 				case enApp.word:
 					WordWorker();
 					break;
@@ -573,18 +573,18 @@ namespace OfficeWorker {
 					ExcelWorker();
 					break;
 				case enApp.pp:
-					using(var procs = Process.Start (strFile)) {
+					using(var proc = Process.Start (strFile)) {
 						// Start returns null when a running instance takes the file, and then there
 						// is no process to watch.
-						if(procs == null) {
+						if(proc == null) {
 							this.Close();
 							break;
 						}
 						// WaitForInputIdle throws if the process has no message loop.
-						procs.WaitForInputIdle();
+						proc.WaitForInputIdle();
 
-						if(procs.HasExited == false) {
-							lProcess.Add(procs);
+						if(proc.HasExited == false) {
+							lProcess.Add(proc);
 							timer2.Start();
 						}
 					}
@@ -595,16 +595,16 @@ namespace OfficeWorker {
 
 					break;
 				default:
-					using(var procs = Process.Start (strFile)) {
-						if(procs == null) {
+					using(var proc = Process.Start (strFile)) {
+						if(proc == null) {
 							this.Close();
 							break;
 						}
-						procs.WaitForInputIdle();
+						proc.WaitForInputIdle();
 
 						// If the launched process has already exited, the extension is treated as
 						// unsupported and the program ends with exit code 100.
-						if(procs.HasExited) {
+						if(proc.HasExited) {
 							MessageBox.Show(this, "サポートしていません。", "Error",
 								MessageBoxButtons.OK, MessageBoxIcon.Error);
 
@@ -620,7 +620,7 @@ namespace OfficeWorker {
 
 		private void OfficeWorker_FormClosing(object sender, FormClosingEventArgs e) {
 
-			switch (strAPL) {
+			switch (enTargetApp) {
 				case enApp.word:
 					WordWorkerClose();
 					break;
@@ -670,7 +670,7 @@ namespace OfficeWorker {
 					// The close steps here repeat the ones in FormClosing. ExcelWorkerClose and
 					// WordWorkerClose null their fields, so running them a second time does nothing to
 					// Excel or Word.
-					switch (strAPL) {
+					switch (enTargetApp) {
 						case enApp.word:
 							WordWorkerClose();
 							break;
@@ -692,7 +692,7 @@ namespace OfficeWorker {
 					return;
 
 				} else {
-					switch (strAPL) {
+					switch (enTargetApp) {
 						case enApp.excel:
 							IsExcelClose();
 							break;
