@@ -134,8 +134,8 @@ namespace OfficeWorker
                             }
                             for (int page = 1; page <= read.NumberOfPages; page++)
                             {
-                                PdfImportedPage page2 = pdf.GetImportedPage(read, page);
-                                pdf.AddPage(page2);
+                                PdfImportedPage importedPage = pdf.GetImportedPage(read, page);
+                                pdf.AddPage(importedPage);
                             }
                             read.Close();
                         }
@@ -382,14 +382,14 @@ namespace OfficeWorker
                 ShapeSearchReplace(s, oldValue, newValue);
             }
             // シート全体の＜＜ｘｘｘ＞＞を置き換える
-            string strSerchValue = string.Format("<<{0}>>", oldValue.ToString());
-            objSheet.PageSetup.CenterHeader = objSheet.PageSetup.CenterHeader.Replace(strSerchValue, newValue.ToString());
-            objSheet.PageSetup.LeftHeader = objSheet.PageSetup.LeftHeader.Replace(strSerchValue, newValue.ToString());
-            objSheet.PageSetup.RightHeader = objSheet.PageSetup.RightHeader.Replace(strSerchValue, newValue.ToString());
+            string strSearchValue = string.Format("<<{0}>>", oldValue.ToString());
+            objSheet.PageSetup.CenterHeader = objSheet.PageSetup.CenterHeader.Replace(strSearchValue, newValue.ToString());
+            objSheet.PageSetup.LeftHeader = objSheet.PageSetup.LeftHeader.Replace(strSearchValue, newValue.ToString());
+            objSheet.PageSetup.RightHeader = objSheet.PageSetup.RightHeader.Replace(strSearchValue, newValue.ToString());
 
-            objSheet.PageSetup.CenterFooter = objSheet.PageSetup.CenterFooter.Replace(strSerchValue, newValue.ToString());
-            objSheet.PageSetup.LeftFooter = objSheet.PageSetup.LeftFooter.Replace(strSerchValue, newValue.ToString());
-            objSheet.PageSetup.RightFooter = objSheet.PageSetup.RightFooter.Replace(strSerchValue, newValue.ToString());
+            objSheet.PageSetup.CenterFooter = objSheet.PageSetup.CenterFooter.Replace(strSearchValue, newValue.ToString());
+            objSheet.PageSetup.LeftFooter = objSheet.PageSetup.LeftFooter.Replace(strSearchValue, newValue.ToString());
+            objSheet.PageSetup.RightFooter = objSheet.PageSetup.RightFooter.Replace(strSearchValue, newValue.ToString());
 
             return nRet;
         }
@@ -419,9 +419,9 @@ namespace OfficeWorker
                 //msoTrue 使用可能
                 if (shape.TextFrame2.HasText == MsoTriState.msoTrue)
                 {
-                    string strSerchValue = string.Format("<<{0}>>", oldValue.ToString());
-                    Console.WriteLine("{0} {1} {2}", shape.TextFrame2.TextRange.Text, strSerchValue, newValue.ToString());
-                    shape.TextFrame2.TextRange.Text = shape.TextFrame2.TextRange.Text.Replace(strSerchValue, newValue.ToString());
+                    string strSearchValue = string.Format("<<{0}>>", oldValue.ToString());
+                    Console.WriteLine("{0} {1} {2}", shape.TextFrame2.TextRange.Text, strSearchValue, newValue.ToString());
+                    shape.TextFrame2.TextRange.Text = shape.TextFrame2.TextRange.Text.Replace(strSearchValue, newValue.ToString());
                 }
             }
         }
@@ -429,15 +429,15 @@ namespace OfficeWorker
         /// <summary>
         /// バーコード文字列を生成する
         /// </summary>
-        /// <param name="strTitile">バーコードのタイトル</param>
+        /// <param name="strTitle">バーコードのタイトル</param>
         /// <param name="strParam">バーコードの文字列</param>
         /// <returns>生成したバーコードファイル名</returns>
-        protected string CreateBarcode( string strTitile, string strParam, bool bQRCode)
+        protected string CreateBarcode( string strTitle, string strParam, bool bQRCode)
         {
             // クリップボードをクリア
             Clipboard.Clear();
             // 引数戻し
-            MenuParam arg = new MenuParam(this._printInfo.Owner, null, null, strTitile, bQRCode, 0, 0);
+            MenuParam arg = new MenuParam(this._printInfo.Owner, null, null, strTitle, bQRCode, 0, 0);
 
             //QRコード出力フォルダ
             arg.strOptions = Tool.GetPersonalPath() + @"\QRCode";
