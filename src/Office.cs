@@ -188,8 +188,6 @@ namespace OfficeWorker
                     //分割したいファイルを読み込む
                     PdfReader Reader = new PdfReader(filePath);
 
-                    //ファイル名だけを取得
-                    string fileName = Path.GetFileName(filePath);
                     //拡張子抜きのファイル名を取得
                     string fileNameWo = Path.GetFileNameWithoutExtension(filePath);
 
@@ -270,8 +268,6 @@ namespace OfficeWorker
                 {
                     // reader ファイルを開いてすごす
                     PdfReader reader = new PdfReader(filePath);
-                    //ファイル名だけを取得
-                    string fileName = Path.GetFileName(filePath);
                     //拡張子抜きのファイル名を取得
                     string fileNameWo = Path.GetFileNameWithoutExtension(filePath);
                     //ページ毎にプロパティを探す
@@ -346,9 +342,8 @@ namespace OfficeWorker
         /// <param name="printInfo">印刷情報</param>
         public ExcelControl(ref PrintInfo printInfo)
         {
-            // The cast is redundant; the shared reference is kept so that later changes to the
-            // PrintInfo are seen here.
-            _printInfo = (PrintInfo)printInfo;
+            // The shared reference is kept so that later changes to the PrintInfo are seen here.
+            _printInfo = printInfo;
         }
 
         /// <summary>
@@ -449,14 +444,14 @@ namespace OfficeWorker
             arg.strOptions = string.Format(@"{0}\{1}.jpg", arg.strOptions, strParam);
 
             // バーコード出力を呼ぶ
-            Type type = Tool.LoadClass( (Form)arg.fOwner, "UseVB.dll", "UseVB.MainTabApp");
+            Type type = Tool.LoadClass( arg.fOwner, "UseVB.dll", "UseVB.MainTabApp");
 
             string strMsg;
             if (type == null)
             {
                 strMsg = "クラスの読み込みに失敗しました。 CreateBarcode";
                 errinfo.WarningLog(this, strMsg, MethodBase.GetCurrentMethod().Name);
-                errinfo.MsgShow((Form)arg.fOwner, strMsg);
+                errinfo.MsgShow(arg.fOwner, strMsg);
                 return string.Empty;
             }
             // インスタンスを生成
@@ -469,7 +464,7 @@ namespace OfficeWorker
             {
                 strMsg = "メソッドの読み込みに失敗しました。 CreateBarcode";
                 errinfo.WarningLog(this, strMsg, MethodBase.GetCurrentMethod().Name);
-                errinfo.MsgShow((Form)arg.fOwner, strMsg);
+                errinfo.MsgShow(arg.fOwner, strMsg);
                 return string.Empty;
             }
             // メソッドの実行

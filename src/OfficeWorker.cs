@@ -325,8 +325,6 @@ namespace OfficeWorker {
 
 		private void filewatcher_Renamed(object source, RenamedEventArgs e) {
 
-			FileInfo inf = new FileInfo (e.FullPath);
-
 			return;
 		}
 
@@ -447,8 +445,6 @@ namespace OfficeWorker {
 		{
 			Console.WriteLine("Event_Excel_WorkbookBeforeSave {0}, {1}", Wb.Name, Success);
 			errinfo.WarningLog(this, string.Format("Event_Excel_WorkbookBeforeSave {0}, {1}, {2}", hOfficeWnd, Wb.Name, Success), System.Reflection.MethodBase.GetCurrentMethod().Name);
-
-			var xls = Wb.Application;
 
 			bSave = true;
 

@@ -88,8 +88,7 @@ namespace OfficeWorker
         {
             // Reads the printer that PrinterSettings reports by default; nothing is printed here.
             PrintDocument pd = new PrintDocument();
-            string strpName = pd.PrinterSettings.PrinterName;
-            return strpName;
+            return pd.PrinterSettings.PrinterName;
         }
     }
 }
